@@ -114,7 +114,7 @@ namespace Refactor_Declarations
 
         private void rpMakeReadOnly_CheckAvailability(object sender, CheckContentAvailabilityEventArgs ea)
         {
-            Variable variable = GetActiveVariable(ea.Element);
+            Variable variable = ea.Element.GetActiveVariable();
             if (variable == null) return;
             // Variables declared together in one list are excluded, since replacing the range of
             // one would rewrite a shared declaration.
@@ -125,7 +125,7 @@ namespace Refactor_Declarations
 
         private void rpMakeReadOnly_Apply(object sender, ApplyContentEventArgs ea)
         {
-            Variable variable = GetActiveVariable(ea.Element);
+            Variable variable = ea.Element.GetActiveVariable();
             if (variable == null) return;
             string newVariableCode = GetNewVariableCode(variable);
             // The range is cloned before deletion so the insert point does not move when the
@@ -138,7 +138,7 @@ namespace Refactor_Declarations
 
         private void rpMakeReadOnly_PreparePreview(object sender, PrepareContentPreviewEventArgs ea)
         {
-            Variable variable = GetActiveVariable(ea.Element);
+            Variable variable = ea.Element.GetActiveVariable();
             if (variable == null) return;
             SourceRange range = variable.Range;
             string newVariableCode = GetNewVariableCode(variable);
