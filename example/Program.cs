@@ -94,7 +94,7 @@ static class Program
         }
         Host.CommitOptionsPage(page, args.Contains("--defaults"), clicks);
         object options = page.GetType().GetMethod("LoadOptions", BindingFlags.Public | BindingFlags.Static, null, Type.EmptyTypes, null).Invoke(null, null);
-        foreach (PropertyInfo property in options.GetType().GetProperties())
+        foreach (PropertyInfo property in options.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             Console.WriteLine(property.Name + " " + NameOf(property.GetValue(options, null)));
         return 0;
     }

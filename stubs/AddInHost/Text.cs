@@ -2,7 +2,6 @@
 // framework. Lines and offsets are 1-based.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using DevExpress.CodeRush.Core;
 using DevExpress.CodeRush.StructuralParser;
 
@@ -239,22 +238,20 @@ namespace DevExpress.CodeRush.Core
             string[] lines = Lines;
             bool tabs = Array.Exists(lines, l => l.StartsWith("\t"));
             int depth = 0;
-            var result = new StringBuilder();
             for (int i = 0; i < lines.Length; i++)
             {
                 string trimmed = lines[i].Trim();
-                int lineNumber = i + 1;
-                if (lineNumber >= range.Start.Line && lineNumber <= range.End.Line)
+                int line = i + 1;
+                if (line >= range.Start.Line && line <= range.End.Line)
                 {
-                    int level = depth - (trimmed.StartsWith("}") ? 1 : 0);
-                    string indent = tabs ? new string('\t', Math.Max(0, level)) : new string(' ', 4 * Math.Max(0, level));
-                    lines[i] = trimmed.Length == 0 ? string.Empty : indent + trimmed;
+                    int level = Math.Max(0, depth - (trimmed.StartsWith("}") ? 1 : 0));
+                    string indent = trimmed.Length == 0 ? string.Empty : tabs ? new string('\t', level) : new string(' ', 4 * level);
+                    int oldIndent = lines[i].Length - lines[i].TrimStart().Length;
+                    if (lines[i].Substring(0, oldIndent) != indent || trimmed.Length == 0 && lines[i].Length > 0)
+                        SetText(new SourceRange(line, 1, line, trimmed.Length == 0 ? lines[i].Length + 1 : oldIndent + 1), indent);
                 }
                 depth += CountBraces(trimmed);
             }
-            string text = string.Join(LineTerminator, lines);
-            if (text != Text)
-                SetText(new SourceRange(GetPoint(0), GetPoint(Text.Length)), text);
         }
 
         static int CountBraces(string line)
