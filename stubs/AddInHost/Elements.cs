@@ -203,8 +203,6 @@ namespace DevExpress.CodeRush.StructuralParser
     public class Variable : Member, IBaseVariable, IVariableDeclarationStatement
     {
         internal List<Variable> DeclarationList;
-        public Variable() { }
-        public Variable(string name) { Name = name; }
         public override LanguageElementType ElementType => LanguageElementType.Variable;
         public SourceRange TypeRange { get; set; } = SourceRange.Empty;
         public Expression Expression { get; set; }
