@@ -99,13 +99,14 @@ namespace Refactor_Declarations.Tests
         [Fact]
         public void KeepsOnTheFieldTheReferencesThatAPropertyCannotTake()
         {
-            string text = Lines("public struct Counter", "{", "    private readonly int _count;",
-                "    public Counter(int start) { _count = start; }",
+            string text = Lines("public struct Counter", "{", "    private int _count;",
+                "    public Counter(int start) { _count = start; Use(_count); }",
+                "    public static void Use(int n) { }",
                 "    public void Bump(ref int n) { }",
                 "    public int Next() { Bump(ref _count); return _count; }",
                 "    public int Step() { (_count)++; _count--; return _count; }", "}");
-            string result = Encapsulate("Encapsulate Field (read-only)", text, 3, 26);
-            Assert.Contains("public Counter(int start) { _count = start; }", result);
+            string result = Encapsulate("Encapsulate Field (read-only)", text, 3, 17);
+            Assert.Contains("public Counter(int start) { _count = start; Use(_count); }", result);
             Assert.Contains("public int Next() { Bump(ref _count); return Count; }", result);
             Assert.Contains("public int Step() { (_count)++; _count--; return Count; }", result);
             Assert.Contains("return _count;", result);
