@@ -92,10 +92,11 @@ namespace DevExpress.CodeRush.StructuralParser
         public LanguageElement ToLanguageElement() => this;
         public bool InJavaScript() => Core.CodeRush.Language.GetLanguageID(this) == "JavaScript";
 
-        public void AddNode(LanguageElement node)
+        public T AddNode<T>(T node) where T : LanguageElement
         {
             node.Parent = this;
             Nodes.Add(node);
+            return node;
         }
 
         public bool IsParentedBy(IElement element)

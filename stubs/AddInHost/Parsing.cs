@@ -98,11 +98,6 @@ namespace DevExpress.CodeRush.Core
         }
         T Init<T>(T element, SyntaxNode node) where T : LanguageElement => Init(element, node, node.SpanStart, node.Span.End);
 
-        T AddTo<T>(LanguageElement parent, T element) where T : LanguageElement
-        {
-            parent.AddNode(element);
-            return element;
-        }
 
         static int StartAfterAttributes(MemberDeclarationSyntax member) =>
             member.AttributeLists.Count > 0 ? member.AttributeLists.Last().GetLastToken().GetNextToken().SpanStart : member.SpanStart;
@@ -122,12 +117,12 @@ namespace DevExpress.CodeRush.Core
         {
             foreach (AttributeListSyntax list in syntax.AttributeLists)
             {
-                AttributeSection section = AddTo(member, Init(new AttributeSection(), list));
+                AttributeSection section = member.AddNode(Init(new AttributeSection(), list));
                 member.Nodes.Remove(section);
                 member.AttributeSections.Add(section);
                 foreach (AttributeSyntax attributeSyntax in list.Attributes)
                 {
-                    var attribute = AddTo(section, Init(new StructuralParser.Attribute { Name = attributeSyntax.Name.ToString() }, attributeSyntax));
+                    var attribute = section.AddNode(Init(new StructuralParser.Attribute { Name = attributeSyntax.Name.ToString() }, attributeSyntax));
                     member.Attributes.Add(attribute);
                     foreach (AttributeArgumentSyntax argument in attributeSyntax.ArgumentList?.Arguments ?? default)
                         if (Add(attribute, argument.Expression) is Expression expression)
@@ -150,7 +145,7 @@ namespace DevExpress.CodeRush.Core
             {
                 case BaseNamespaceDeclarationSyntax ns:
                 {
-                    LanguageElement element = AddTo(parent, Init(new LanguageElement { Name = ns.Name.ToString() }, ns));
+                    LanguageElement element = parent.AddNode(Init(new LanguageElement { Name = ns.Name.ToString() }, ns));
                     string outer = _Namespace;
                     _Namespace = outer.Length == 0 ? ns.Name.ToString() : outer + "." + ns.Name;
                     foreach (MemberDeclarationSyntax member in ns.Members) Add(element, member);
@@ -159,7 +154,7 @@ namespace DevExpress.CodeRush.Core
                 }
                 case BaseTypeDeclarationSyntax type:
                 {
-                    var element = AddTo(parent, Init(new TypeDeclaration { Name = type.Identifier.Text, Namespace = _Namespace }, type, StartAfterAttributes(type), type.Span.End));
+                    var element = parent.AddNode(Init(new TypeDeclaration { Name = type.Identifier.Text, Namespace = _Namespace }, type, StartAfterAttributes(type), type.Span.End));
                     element.Kind = type is StructDeclarationSyntax ? LanguageElementType.Struct : type is InterfaceDeclarationSyntax ? LanguageElementType.Interface : LanguageElementType.Class;
                     element.NameRange = Range(type.Identifier.Span);
                     SetModifiers(element, type.Modifiers);
@@ -175,16 +170,16 @@ namespace DevExpress.CodeRush.Core
                     return null;
                 case PropertyDeclarationSyntax propertySyntax:
                 {
-                    var property = AddTo(parent, Init(new Property(propertySyntax.Identifier.Text), propertySyntax, StartAfterAttributes(propertySyntax), propertySyntax.Span.End));
+                    var property = parent.AddNode(Init(new Property(propertySyntax.Identifier.Text), propertySyntax, StartAfterAttributes(propertySyntax), propertySyntax.Span.End));
                     property.NameRange = Range(propertySyntax.Identifier.Span);
                     property.MemberType = propertySyntax.Type.ToString();
                     SetModifiers(property, propertySyntax.Modifiers);
                     AddAttributes(property, propertySyntax);
                     if (propertySyntax.ExpressionBody != null)
-                        AddReturn(AddTo(property, Init(new Get(), propertySyntax.ExpressionBody)), propertySyntax.ExpressionBody.Expression);
+                        AddReturn(property.AddNode(Init(new Get(), propertySyntax.ExpressionBody)), propertySyntax.ExpressionBody.Expression);
                     foreach (AccessorDeclarationSyntax accessor in propertySyntax.AccessorList?.Accessors ?? default)
                     {
-                        LanguageElement element = AddTo(property, accessor.Keyword.IsKind(SyntaxKind.GetKeyword) ? Init(new Get(), accessor) : (LanguageElement)Init(new Set(), accessor));
+                        LanguageElement element = property.AddNode(accessor.Keyword.IsKind(SyntaxKind.GetKeyword) ? Init(new Get(), accessor) : (LanguageElement)Init(new Set(), accessor));
                         if (accessor.Body != null) Add(element, accessor.Body);
                         else if (accessor.ExpressionBody != null && element is Get) AddReturn(element, accessor.ExpressionBody.Expression);
                         else if (accessor.ExpressionBody != null) Add(element, accessor.ExpressionBody.Expression);
@@ -193,7 +188,7 @@ namespace DevExpress.CodeRush.Core
                 }
                 case BaseMethodDeclarationSyntax methodSyntax:
                 {
-                    var method = AddTo(parent, Init(new Method(), methodSyntax, StartAfterAttributes(methodSyntax), methodSyntax.Span.End));
+                    var method = parent.AddNode(Init(new Method(), methodSyntax, StartAfterAttributes(methodSyntax), methodSyntax.Span.End));
                     SyntaxToken identifier = methodSyntax is MethodDeclarationSyntax m ? m.Identifier : methodSyntax is ConstructorDeclarationSyntax c ? c.Identifier : default;
                     method.Name = identifier.Text;
                     method.NameRange = Range(identifier.Span);
@@ -202,7 +197,7 @@ namespace DevExpress.CodeRush.Core
                     AddAttributes(method, methodSyntax);
                     foreach (ParameterSyntax parameter in methodSyntax.ParameterList.Parameters)
                     {
-                        var param = AddTo(method, Init(new Param(parameter.Identifier.Text), parameter));
+                        var param = method.AddNode(Init(new Param(parameter.Identifier.Text), parameter));
                         param.NameRange = Range(parameter.Identifier.Span);
                         param.MemberType = parameter.Type?.ToString();
                     }
@@ -215,13 +210,13 @@ namespace DevExpress.CodeRush.Core
                     return null;
                 case ReturnStatementSyntax returnSyntax:
                 {
-                    var element = AddTo(parent, Init(new Return(), returnSyntax));
+                    var element = parent.AddNode(Init(new Return(), returnSyntax));
                     if (returnSyntax.Expression != null) Add(element, returnSyntax.Expression);
                     return element;
                 }
                 case IfStatementSyntax ifSyntax:
                 {
-                    var element = AddTo(parent, Init(new IfStatement(), ifSyntax));
+                    var element = parent.AddNode(Init(new IfStatement(), ifSyntax));
                     element.Condition = Add(element, ifSyntax.Condition) as Expression;
                     Add(element, ifSyntax.Statement);
                     if (ifSyntax.Else != null) Add(element, ifSyntax.Else.Statement);
@@ -232,35 +227,35 @@ namespace DevExpress.CodeRush.Core
                 case AssignmentExpressionSyntax assignment:
                     return AddAssignment(parent, assignment, assignment);
                 case StatementSyntax statement:
-                    return AddChildren(AddTo(parent, Init(new Statement(), statement)), statement);
+                    return AddChildren(parent.AddNode(Init(new Statement(), statement)), statement);
                 case IdentifierNameSyntax identifier:
                 {
-                    var element = AddTo(parent, Init(new ElementReferenceExpression { Name = identifier.Identifier.Text }, identifier));
+                    var element = parent.AddNode(Init(new ElementReferenceExpression { Name = identifier.Identifier.Text }, identifier));
                     element.NameRange = element.Range;
                     return element;
                 }
                 case MemberAccessExpressionSyntax memberAccess:
                 {
-                    var element = AddTo(parent, Init(new QualifiedElementReference { Name = memberAccess.Name.Identifier.Text }, memberAccess));
+                    var element = parent.AddNode(Init(new QualifiedElementReference { Name = memberAccess.Name.Identifier.Text }, memberAccess));
                     element.NameRange = Range(memberAccess.Name.Identifier.Span);
                     element.Source = Add(element, memberAccess.Expression) as Expression;
                     return element;
                 }
                 case ThisExpressionSyntax thisSyntax:
-                    return AddTo(parent, Init(new ThisReferenceExpression(), thisSyntax));
+                    return parent.AddNode(Init(new ThisReferenceExpression(), thisSyntax));
                 case ArgumentSyntax argument when !argument.RefKindKeyword.IsKind(SyntaxKind.None):
                 {
                     var direction = argument.RefKindKeyword.IsKind(SyntaxKind.OutKeyword) ? ArgumentDirection.Out : argument.RefKindKeyword.IsKind(SyntaxKind.RefKeyword) ? ArgumentDirection.Ref : ArgumentDirection.In;
-                    return AddChildren(AddTo(parent, Init(new ArgumentDirectionExpression(direction, null), argument)), argument);
+                    return AddChildren(parent.AddNode(Init(new ArgumentDirectionExpression(direction, null), argument)), argument);
                 }
                 case PrefixUnaryExpressionSyntax _:
                 case PostfixUnaryExpressionSyntax _:
-                    return AddChildren(AddTo(parent, Init(new UnaryOperatorExpression(), node)), node);
+                    return AddChildren(parent.AddNode(Init(new UnaryOperatorExpression(), node)), node);
                 case ParenthesizedExpressionSyntax _:
-                    return AddChildren(AddTo(parent, Init(new ParenthesizedExpression(), node)), node);
+                    return AddChildren(parent.AddNode(Init(new ParenthesizedExpression(), node)), node);
                 case BinaryExpressionSyntax binary:
                 {
-                    var element = AddTo(parent, Init(new BinaryOperatorExpression(), binary));
+                    var element = parent.AddNode(Init(new BinaryOperatorExpression(), binary));
                     string op = binary.OperatorToken.Text;
                     element.BinaryOperator = op == "==" ? BinaryOperatorType.ValueEquality : op == "!=" ? BinaryOperatorType.ValueInequality : BinaryOperatorType.None;
                     element.OperatorText = op;
@@ -270,14 +265,14 @@ namespace DevExpress.CodeRush.Core
                 }
                 case BaseObjectCreationExpressionSyntax creation:
                 {
-                    var element = AddTo(parent, Init(new ObjectCreationExpression(), creation));
+                    var element = parent.AddNode(Init(new ObjectCreationExpression(), creation));
                     AddChildren(element, creation);
                     if (creation.Initializer != null)
                         element.ObjectInitializer = element.Nodes.OfType<Expression>().LastOrDefault(e => e.Syntax == creation.Initializer);
                     return element;
                 }
                 case ExpressionSyntax expression:
-                    return AddChildren(AddTo(parent, Init(new Expression(), expression)), expression);
+                    return AddChildren(parent.AddNode(Init(new Expression(), expression)), expression);
                 default:
                     AddChildren(parent, node);
                     return null;
@@ -292,11 +287,11 @@ namespace DevExpress.CodeRush.Core
         }
 
         void AddReturn(LanguageElement parent, ExpressionSyntax expression) =>
-            Add(AddTo(parent, Init(new Return(), expression)), expression);
+            Add(parent.AddNode(Init(new Return(), expression)), expression);
 
         LanguageElement AddAssignment(LanguageElement parent, AssignmentExpressionSyntax assignment, SyntaxNode range)
         {
-            var element = AddTo(parent, Init(new Assignment(), range));
+            var element = parent.AddNode(Init(new Assignment(), range));
             element.LeftSide = Add(element, assignment.Left) as Expression;
             element.Expression = Add(element, assignment.Right) as Expression;
             return element;
@@ -309,7 +304,7 @@ namespace DevExpress.CodeRush.Core
             foreach (VariableDeclaratorSyntax declarator in variables.Variables)
             {
                 Variable variable = isConst ? new Const() : declarator.Initializer != null ? new InitializedVariable() : new Variable();
-                AddTo(parent, Init(variable, declarator, start, declaration.Span.End));
+                parent.AddNode(Init(variable, declarator, start, declaration.Span.End));
                 variable.Name = declarator.Identifier.Text;
                 variable.NameRange = Range(declarator.Identifier.Span);
                 variable.TypeRange = Range(variables.Type.Span);
@@ -363,11 +358,6 @@ namespace DevExpress.CodeRush.Core
             element.Language = "JavaScript";
             return element;
         }
-        T AddTo<T>(LanguageElement parent, T element) where T : LanguageElement
-        {
-            parent.AddNode(element);
-            return element;
-        }
         LanguageElement AddChildren(LanguageElement element, Js.Node node)
         {
             foreach (Js.Node child in node.ChildNodes)
@@ -382,13 +372,13 @@ namespace DevExpress.CodeRush.Core
             {
                 case Js.IFunction function:
                 {
-                    var method = AddTo(parent, Init(new Method { Name = function.Id?.Name ?? string.Empty }, node));
+                    var method = parent.AddNode(Init(new Method { Name = function.Id?.Name ?? string.Empty }, node));
                     if (function.Id != null) method.NameRange = Init(new LanguageElement(), function.Id).Range;
                     foreach (Js.Node parameter in function.Params)
                     {
                         if (parameter is Js.Identifier identifier)
                         {
-                            var param = AddTo(method, Init(new Param(identifier.Name), identifier));
+                            var param = method.AddNode(Init(new Param(identifier.Name), identifier));
                             param.NameRange = param.Range;
                         }
                         else Add(method, parameter);
@@ -402,7 +392,7 @@ namespace DevExpress.CodeRush.Core
                     foreach (Js.VariableDeclarator declarator in declaration.Declarations)
                     {
                         Variable variable = declarator.Init != null ? new ImplicitVariable() : new Variable();
-                        AddTo(parent, Init(variable, declaration));
+                        parent.AddNode(Init(variable, declaration));
                         variable.NameRange = Init(new LanguageElement(), declarator.Id).Range;
                         variable.Name = (declarator.Id as Js.Identifier)?.Name;
                         variable.IsLocal = true;
@@ -418,7 +408,7 @@ namespace DevExpress.CodeRush.Core
                     return AddAssignment(parent, assignment, assignment);
                 case Js.IfStatement ifStatement:
                 {
-                    var element = AddTo(parent, Init(new IfStatement(), node));
+                    var element = parent.AddNode(Init(new IfStatement(), node));
                     element.Condition = Add(element, ifStatement.Test) as Expression;
                     Add(element, ifStatement.Consequent);
                     Add(element, ifStatement.Alternate);
@@ -428,27 +418,27 @@ namespace DevExpress.CodeRush.Core
                     AddChildren(parent, block);
                     return null;
                 case Js.ReturnStatement _:
-                    return AddChildren(AddTo(parent, Init(new Return(), node)), node);
+                    return AddChildren(parent.AddNode(Init(new Return(), node)), node);
                 case Js.Statement _:
-                    return AddChildren(AddTo(parent, Init(new Statement(), node)), node);
+                    return AddChildren(parent.AddNode(Init(new Statement(), node)), node);
                 case Js.MemberExpression member when !member.Computed && member.Property is Js.Identifier property:
                 {
-                    var element = AddTo(parent, Init(new QualifiedElementReference { Name = property.Name }, node));
+                    var element = parent.AddNode(Init(new QualifiedElementReference { Name = property.Name }, node));
                     element.NameRange = Init(new LanguageElement(), property).Range;
                     element.Source = Add(element, member.Object) as Expression;
                     return element;
                 }
                 case Js.ThisExpression _:
-                    return AddTo(parent, Init(new ThisReferenceExpression(), node));
+                    return parent.AddNode(Init(new ThisReferenceExpression(), node));
                 case Js.Identifier identifier:
                 {
-                    var element = AddTo(parent, Init(new ElementReferenceExpression { Name = identifier.Name }, node));
+                    var element = parent.AddNode(Init(new ElementReferenceExpression { Name = identifier.Name }, node));
                     element.NameRange = element.Range;
                     return element;
                 }
                 case Js.BinaryExpression binary:
                 {
-                    var element = AddTo(parent, Init(new BinaryOperatorExpression(), node));
+                    var element = parent.AddNode(Init(new BinaryOperatorExpression(), node));
                     string op = Js.BinaryExpression.GetBinaryOperatorToken(binary.Operator);
                     element.OperatorText = op;
                     element.BinaryOperator = op == "===" ? BinaryOperatorType.IdentityEquality : op == "!==" ? BinaryOperatorType.Inequality
@@ -460,9 +450,9 @@ namespace DevExpress.CodeRush.Core
                     return AddChildren(element, node);
                 }
                 case Js.UnaryExpression _:
-                    return AddChildren(AddTo(parent, Init(new UnaryOperatorExpression(), node)), node);
+                    return AddChildren(parent.AddNode(Init(new UnaryOperatorExpression(), node)), node);
                 case Js.Expression _:
-                    return AddChildren(AddTo(parent, Init(new Expression(), node)), node);
+                    return AddChildren(parent.AddNode(Init(new Expression(), node)), node);
                 default:
                     AddChildren(parent, node);
                     return null;
@@ -471,7 +461,7 @@ namespace DevExpress.CodeRush.Core
 
         LanguageElement AddAssignment(LanguageElement parent, Js.AssignmentExpression assignment, Js.Node range)
         {
-            var element = AddTo(parent, Init(new Assignment(), range));
+            var element = parent.AddNode(Init(new Assignment(), range));
             element.LeftSide = Add(element, assignment.Left) as Expression;
             element.Expression = Add(element, assignment.Right) as Expression;
             return element;

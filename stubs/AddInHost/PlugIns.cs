@@ -125,11 +125,9 @@ namespace DevExpress.CodeRush.PlugInCore
         /// <summary>Puts the target just before the element.</summary>
         public void Start(TextView view, LanguageElement element)
         {
-            NodeList siblings = element.Parent?.Nodes;
-            int index = siblings?.IndexOf(element) ?? -1;
             Location = new TargetPickerLocation
             {
-                TopElement = index > 0 ? siblings[index - 1] : null,
+                TopElement = Sibling(element, -1),
                 BottomElement = element,
                 SourcePoint = new SourcePoint(element.Range.Start.Line, 1),
             };
@@ -141,15 +139,20 @@ namespace DevExpress.CodeRush.PlugInCore
         {
             LanguageElement top = Location.BottomElement;
             if (top == null) return;
-            NodeList siblings = top.Parent?.Nodes;
-            int index = siblings?.IndexOf(top) ?? -1;
-            LanguageElement bottom = index >= 0 && index + 1 < siblings.Count ? siblings[index + 1] : null;
+            LanguageElement bottom = Sibling(top, 1);
             Location = new TargetPickerLocation
             {
                 TopElement = top,
                 BottomElement = bottom,
                 SourcePoint = bottom == null ? top.Range.End : new SourcePoint(bottom.Range.Start.Line, 1),
             };
+        }
+
+        static LanguageElement Sibling(LanguageElement element, int step)
+        {
+            NodeList siblings = element.Parent?.Nodes;
+            int index = (siblings?.IndexOf(element) ?? -1) + step;
+            return siblings != null && index >= 0 && index < siblings.Count ? siblings[index] : null;
         }
 
         internal void Accept() => TargetSelected?.Invoke(this, new TargetSelectedEventArgs(Location));

@@ -116,27 +116,21 @@ namespace DevExpress.CodeRush.StructuralParser
 
         public Return AddReturn(LanguageElement parent, string expression)
         {
-            var statement = new Return();
+            Return statement = parent.AddNode(new Return());
             statement.AddNode(new SnippetExpression(expression));
-            parent.AddNode(statement);
             return statement;
         }
 
         public Assignment AddAssignment(LanguageElement parent, string left, string right)
         {
-            var statement = new Assignment { LeftSide = new SnippetExpression(left), Expression = new SnippetExpression(right) };
-            statement.AddNode(statement.LeftSide);
-            statement.AddNode(statement.Expression);
-            parent.AddNode(statement);
+            Assignment statement = parent.AddNode(new Assignment());
+            statement.LeftSide = statement.AddNode(new SnippetExpression(left));
+            statement.Expression = statement.AddNode(new SnippetExpression(right));
             return statement;
         }
 
-        public Statement AddMethodCall(LanguageElement parent, string name, ExpressionCollection arguments, string[] typeArguments)
-        {
-            var statement = new Statement { SourceText = name + "(" + string.Join(", ", arguments.Select(Generator.Expression)) + ");" };
-            parent.AddNode(statement);
-            return statement;
-        }
+        public Statement AddMethodCall(LanguageElement parent, string name, ExpressionCollection arguments, string[] typeArguments) =>
+            parent.AddNode(new Statement { SourceText = name + "(" + string.Join(", ", arguments.Select(Generator.Expression)) + ");" });
     }
 
     /// <summary>Writes elements as code: C# members and statements, JavaScript variables and binary

@@ -90,8 +90,6 @@ namespace DevExpress.CodeRush.Core
 
     public class TextView
     {
-        public TextView(TextDocument document) { Document = document; }
-        public TextDocument Document { get; }
         public SourceRange Visible { get; private set; }
         public void MakeVisible(SourceRange range) { Visible = range; }
     }
@@ -108,7 +106,7 @@ namespace DevExpress.CodeRush.Core
             FilePath = path;
             Text = text;
             LineTerminator = text.Contains("\r\n") || !text.Contains("\n") ? "\r\n" : "\n";
-            ActiveView = new TextView(this);
+            ActiveView = new TextView();
         }
 
         public string FilePath { get; }
@@ -150,7 +148,6 @@ namespace DevExpress.CodeRush.Core
         }
 
         string[] Lines => Text.Replace("\r\n", "\n").Split('\n');
-        public int LineCount => Lines.Length;
 
         public string GetLine(int line)
         {
