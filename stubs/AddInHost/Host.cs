@@ -175,7 +175,7 @@ namespace DevExpress.CodeRush.Core
                 page.Prepare(storage);
                 if (restoreDefaults) page.RestoreDefaultValues();
                 foreach (CheckEdit edit in clicks)
-                    edit.Checked = edit.Properties.RadioGroupIndex >= 0 || !edit.Checked;
+                    edit.PerformClick();
                 page.Commit(storage);
             }
             foreach (StandardPlugIn plugIn in PlugIns)

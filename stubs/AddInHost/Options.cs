@@ -94,34 +94,53 @@ namespace DevExpress.DXCore.Controls.XtraEditors
 {
     public class RepositoryItemCheckEdit : ISupportInitialize
     {
-        public string Caption { get; set; }
+        readonly CheckEdit _Owner;
+        internal RepositoryItemCheckEdit(CheckEdit owner) { _Owner = owner; }
+        /// <summary>The text that the box shows.</summary>
+        public string Caption
+        {
+            get => _Owner.Text;
+            set => _Owner.Text = value;
+        }
         public CheckStyles CheckStyle { get; set; }
         public int RadioGroupIndex { get; set; } = -1;
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
 
-    /// <summary>A check box; checking one clears the others of its radio group in the same parent.</summary>
-    public class CheckEdit : Control
+    /// <summary>A WinForms check box. A click checks a box of a radio group and toggles one with no
+    /// group; checking one clears the others of its radio group in the same parent.</summary>
+    public class CheckEdit : CheckBox
     {
-        bool _Checked;
-        public RepositoryItemCheckEdit Properties { get; } = new RepositoryItemCheckEdit();
+        public CheckEdit()
+        {
+            Properties = new RepositoryItemCheckEdit(this);
+            AutoCheck = false;
+        }
+
+        public RepositoryItemCheckEdit Properties { get; }
         public object EditValue
         {
-            get => _Checked;
+            get => Checked;
             set => Checked = value is bool b && b;
         }
-        public bool Checked
+
+        /// <summary>Clicks the box as the user would.</summary>
+        public void PerformClick() => OnClick(EventArgs.Empty);
+
+        protected override void OnClick(EventArgs e)
         {
-            get => _Checked;
-            set
-            {
-                _Checked = value;
-                if (!value || Properties.RadioGroupIndex < 0 || Parent == null) return;
+            Checked = Properties.RadioGroupIndex >= 0 || !Checked;
+            base.OnClick(e);
+        }
+
+        protected override void OnCheckedChanged(EventArgs e)
+        {
+            if (Checked && Properties.RadioGroupIndex >= 0 && Parent != null)
                 foreach (CheckEdit other in Parent.Controls.OfType<CheckEdit>())
                     if (other != this && other.Properties.RadioGroupIndex == Properties.RadioGroupIndex)
-                        other._Checked = false;
-            }
+                        other.Checked = false;
+            base.OnCheckedChanged(e);
         }
     }
 }
