@@ -80,7 +80,7 @@ namespace Refactor_Declarations {
 
         /// <summary>
         /// Availability needs four things in order: an element, a binary expression in JavaScript,
-        /// an IdentityEquality or Inequality operator, and a place in an if condition.
+        /// an IdentityEquality (===) or Inequality (!==) operator, and a place in an if condition.
         /// </summary>
         private bool CheckAvailability(LanguageElement element) {
             if (element == null) {
